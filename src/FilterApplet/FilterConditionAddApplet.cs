@@ -237,7 +237,7 @@ namespace Welririx.Core.Filter
                 if (node.ObjectType.IndexOf("DateTime") > 0)
                 {
                     result = OpenMessageBox("Select a none DateTime property. We do not currently handle DateTime types.",
-                        CmdShowMessageBox.MessageBoxType.Error, null, CmdShowMessageBox.MessageBoxButton.OK);
+                        CmdShowMessageBox.MessageBoxType.MBT_ERROR, null, CmdShowMessageBox.MessageBoxButton.MB_OK);
                 }
                 else
                 {

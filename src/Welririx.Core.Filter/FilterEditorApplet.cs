@@ -5,7 +5,6 @@ using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
 using Welririx.Core.Security;
-using Welririx.Core.Serialize;
 
 using Welririx.UI.Web;
 using Welririx.UI.Web.Events;
@@ -1022,7 +1021,7 @@ namespace Welririx.Core.Filter {
         case "LIKE":
           op = ComparisonOperator.Like;
           break;
-        case "NOTLIKE":
+        case "NOT LIKE":
           op = ComparisonOperator.NotLike;
           break;
         default:

@@ -257,15 +257,15 @@ namespace Welririx.Core.Filter
 								if (sAndOr == "And")
 								{
 									oIDOpNestedCollection					= new IDOpNestCollection(oNested, 
-										Concatinator.And, 
-										Concatinator.And);
+										Concatinator.AND, 
+										Concatinator.AND);
 								}
 
 								else
 								{
 									oIDOpNestedCollection					= new IDOpNestCollection(oNested, 
-										Concatinator.Or, 
-										Concatinator.And);
+										Concatinator.OR, 
+										Concatinator.AND);
 								}
 								oOperatives.Add(oIDOpNestedCollection);
 							}
@@ -287,7 +287,7 @@ namespace Welririx.Core.Filter
 								IDOpNestCollection oIDOpNestedCollection	= null;
 								if (oNode.Children.Count == 0)
 								{
-									oIDOpNestedCollection					= new IDOpNestCollection(oNested, Concatinator.Or, Concatinator.Or);
+									oIDOpNestedCollection					= new IDOpNestCollection(oNested, Concatinator.OR, Concatinator.OR);
 								}
 								else
 								{
@@ -297,12 +297,12 @@ namespace Welririx.Core.Filter
 
 									if (sAndOr == "Or")
 									{
-										oIDOpNestedCollection				= new IDOpNestCollection(oNested, Concatinator.Or, Concatinator.Or);
+										oIDOpNestedCollection				= new IDOpNestCollection(oNested, Concatinator.OR, Concatinator.OR);
 									}
 
 									else
 									{
-										oIDOpNestedCollection				= new IDOpNestCollection(oNested, Concatinator.And, Concatinator.Or);
+										oIDOpNestedCollection				= new IDOpNestCollection(oNested, Concatinator.AND, Concatinator.OR);
 									}
 								}
 								
@@ -397,7 +397,7 @@ namespace Welririx.Core.Filter
 					iTableKey													= Converter.CastToInt(val[0]);
 					if (iTableKey > 1)
 					{
-						oTable.Key												= iTableKey;
+						oTable.PrimaryKey												= iTableKey;
 						rslt													= oTable.LoadByKey();
 						if (rslt.IsSuccess)
 						{
@@ -863,39 +863,39 @@ namespace Welririx.Core.Filter
 
 		private Welririx.Core.Data.ComparisonOperator ConvertComparisonOperator(string strOperator)
 		{
-			Welririx.Core.Data.ComparisonOperator compareOperator						= Welririx.Core.Data.ComparisonOperator.NULL;
+			Welririx.Core.Data.ComparisonOperator compareOperator						= Welririx.Core.Data.ComparisonOperator.None;
 			switch (strOperator)
 			{
 				case "=":
-					compareOperator													= Welririx.Core.Data.ComparisonOperator.EQ;
+					compareOperator													= Welririx.Core.Data.ComparisonOperator.Equals;
 					break;
 
 				case ">":
-					compareOperator													= Welririx.Core.Data.ComparisonOperator.GT;
+					compareOperator													= Welririx.Core.Data.ComparisonOperator.GreaterThan;
 					break;
 
 				case "<":
-					compareOperator													= Welririx.Core.Data.ComparisonOperator.LT;
+					compareOperator													= Welririx.Core.Data.ComparisonOperator.LessThan;
 					break;
 
 				case ">=":
-					compareOperator													= Welririx.Core.Data.ComparisonOperator.GE;
+					compareOperator													= Welririx.Core.Data.ComparisonOperator.GreaterThanOrEquals;
 					break;
 
 				case "<=":
-					compareOperator													= Welririx.Core.Data.ComparisonOperator.LE;
+					compareOperator													= Welririx.Core.Data.ComparisonOperator.LessThanOrEquals;
 					break;
 
 				case "<>":
-					compareOperator													= Welririx.Core.Data.ComparisonOperator.NE;
+					compareOperator													= Welririx.Core.Data.ComparisonOperator.NotEquals;
 					break;
 
 				case "LIKE":
-					compareOperator													= Welririx.Core.Data.ComparisonOperator.LK;
+					compareOperator													= Welririx.Core.Data.ComparisonOperator.Like;
 					break;
 
 				case "NOT LIKE":
-					compareOperator													= Welririx.Core.Data.ComparisonOperator.NK;
+					compareOperator													= Welririx.Core.Data.ComparisonOperator.NotLike;
 					break;
 
 				default:
