@@ -107,7 +107,7 @@ namespace Welririx.Core.Filter
 
                                     if (node.CompareValue != "")
                                     {
-                                        dropBox.SelectedValue = node.Condition;
+                                        dropBox.SelectedValue = node.CompareValue;
                                     }
 
                                     finalPage.Controls.Add(dropBox);
@@ -233,6 +233,7 @@ namespace Welririx.Core.Filter
                 node.ObjectType = val[1].ToString();
                 node.SystemType = val[2].ToString();
                 node.Parent = val[3].ToString();
+                node.BusinessObject = GetStateValue(m_sBusinessObject).ToString();
 
                 if (node.ObjectType.IndexOf("DateTime") > 0)
                 {
@@ -403,9 +404,9 @@ namespace Welririx.Core.Filter
                                 else
                                 {
                                     type = info.PropertyType.FullName;
-                                    parent = bind;
+                                    parent = moniker;
 
-                                    if (info.ReflectedType.IsEnum)
+                                    if (info.PropertyType.IsEnum)
                                     {
                                         systemType = "E";
                                     }

@@ -916,6 +916,7 @@ namespace Welririx.Core.Filter {
               for( int i = 0; i < dbOps.Count; i++ ) {
                 IDOperativeByCommonID currentCommonID = (IDOperativeByCommonID)dbOps[i];
                 Nodes subOperative = new Nodes();
+                subOperative.BusinessObject = conditionNode.BusinessObject = m_aMonikers[0].ToString();
 
                 subOperative.ColumnPath = currentCommonID.QualifiedCommonID;
                 subOperative.Operator = currentCommonID.ComparisonAsString;
@@ -923,9 +924,11 @@ namespace Welririx.Core.Filter {
 
                 sCommandID = subOperative.ColumnPath.Replace(".", "_");
 
+                if( i == 0 ) {
                 conditionNode.ColumnPath = currentCommonID.QualifiedCommonID;
                 conditionNode.Operator = currentCommonID.ComparisonAsString;
                 conditionNode.CompareValue = currentCommonID.Value.ToString();
+                }
 
                 if( i == 0 && sExt == "AND" ) {
                   sCommandID = m_sAndID + sCommandID;
@@ -956,7 +959,7 @@ namespace Welririx.Core.Filter {
                   conditionNode.Condition = node.DisplayText;
                   conditionNode.ProductFamilies = m_aProductFamilies;
                 } else {
-                  TreeNodeWeb subNode = ConstructLeafNode(sCommandID, subOperative.ColumnPath + " " + subOperative.Operator + " " + conditionNode.CompareValue, true, true, bCheckBoxes, true, NodeType.Operative);
+                  TreeNodeWeb subNode = ConstructLeafNode(sCommandID, subOperative.ColumnPath + " " + subOperative.Operator + " " + subOperative.CompareValue, true, true, bCheckBoxes, true, NodeType.Operative);
                   subNode.MightHaveChildren = false;
                   subNode.IconUrl = sIntImage;
                   node.Children.Add( subNode );
@@ -983,6 +986,7 @@ namespace Welririx.Core.Filter {
     }
 
     private void BuildNestedOperative( Nodes node, string prodFamily, string column, string compareOperator, string compareValue, DBOperativeCollection oNested ) {
+      oNested.Add( new IDOperativeByCommonID( prodFamily, node.ColumnPath, ConvertComparisonOperator( node.Operator ), node.CompareValue ) );
       foreach( Nodes nod in node.Children ) {
 
         string sProdFamily = GetProductFamily( nod.ProductFamilies );
@@ -993,7 +997,6 @@ namespace Welririx.Core.Filter {
 
         BuildNestedOperative( nod, sProdFamily, nod.ColumnPath, nod.Operator, nod.CompareValue, oNested );
       }
-      oNested.Add( new IDOperativeByCommonID( prodFamily, node.ColumnPath, ConvertComparisonOperator( node.Operator ), node.CompareValue ) );
     }
 
     private ComparisonOperator ConvertComparisonOperator( string strOperator ) {

@@ -138,7 +138,7 @@ namespace Welririx.Core.Filter
 			this.SystemType		= node.SystemType;
 			this.Type			= node.Type;
 			
-			if (node.Children.Count > 0)
+			if (node.Children.Count > 0 && node != this)
 			{
 				this.Children.Clear();
 				foreach(Nodes childNode in node.Children)

@@ -72,7 +72,14 @@ namespace Welririx.UI.Web
 				}
 				else if (exact != null && exact.GetParameters()[0].ParameterType != typeof(object))
 				{
-					result = (Result)exact.Invoke(this, new object[] { key });
+					try
+					{
+						result = (Result)exact.Invoke(this, new object[] { key });
+					}
+					catch (TargetInvocationException e)
+					{
+						System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+					}
 				}
 				else
 				{
@@ -115,7 +122,8 @@ namespace Welririx.UI.Web
 			}
 			catch (TargetInvocationException e)
 			{
-				throw e.InnerException;
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				throw;
 			}
 		}
 

@@ -909,6 +909,9 @@ namespace Welririx.Core.Filter
 		private void BuildNestedOperative(Nodes node, string prodFamily, string column, 
 			string compareOperator, string compareValue, DBOperativeCollection oNested)
 		{
+			oNested.Add(new IDOperativeByCommonID(prodFamily, column, 
+				ConvertComparisonOperator(compareOperator), compareValue));
+
 			foreach(Nodes oChildNode in node.Children)
 			{				
 				string strProductFamily											= GetProductFamily();
@@ -916,12 +919,9 @@ namespace Welririx.Core.Filter
 				string strCompareOperator										= GetComparisonOperator(oChildNode.Condition);
 				string strColumnPath											= GetColumnPath(oChildNode.Condition, strProductFamily);
 
-				BuildNestedOperative(oChildNode, strProductFamily, strColumnPath, 
-					strCompareOperator, strCompareValue, oNested);
+				BuildNestedOperative(oChildNode, strProductFamily, oChildNode.ColumnPath, 
+					oChildNode.Operator, oChildNode.CompareValue, oNested);
 			}
-
-			oNested.Add(new IDOperativeByCommonID(prodFamily, column, 
-				ConvertComparisonOperator(compareOperator), compareValue));
 		}
 		
 		
