@@ -19,6 +19,7 @@ namespace Welririx.Core.Filter.Example
 		public static int Main(string[] args)
 		{
 			AppletHost host = new AppletHost(User.SignIn("filter-admin", new DataProvider(DataProvider.DefaultSeedFile)), "~/Images/");
+			Console.WriteLine("signed in as " + host.User.Name);
 			if (args.Length > 0)
 			{
 				Execute(host, "open " + String.Join(" ", args));

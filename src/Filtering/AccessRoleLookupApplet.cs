@@ -1,4 +1,5 @@
 using Welririx.Core;
+using Welririx.Core.Business;
 using Welririx.UI.Web.Controls;
 using Welririx.Search;
 
@@ -47,6 +48,27 @@ namespace Welririx.Core.Filter
 		public override Result ClearForm()
 		{
 			return base.ClearForm();
+		}
+
+		/// <summary>
+		/// Set default values for this applet: the access roles to search.
+		/// </summary>
+		/// <returns>Result.</returns>
+		protected override Result SetDefaultValues()
+		{
+			Result result = base.SetDefaultValues();
+
+			if (result.IsSuccess)
+			{
+				IComponent roleColl = NewComponent("Welririx.Core.Security.AccessRoleCollection");
+				result = ((IReadOnlyComponent)roleColl).Load();
+
+				if (result.IsSuccess)
+				{
+					CompList.Add(roleColl, m_sAccessRoles);
+				}
+			}
+			return result;
 		}
 
 		#endregion Overrides

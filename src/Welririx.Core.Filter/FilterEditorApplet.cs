@@ -47,6 +47,7 @@ namespace Welririx.Core.Filter {
  
       if (result.IsSuccess) {
         m_aMonikers.Clear();
+        m_aProductFamilies.Clear();
         // Open window ...
         result = base.OpenWindow( PageUrl, 600, 386 );
       }

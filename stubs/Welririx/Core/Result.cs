@@ -48,11 +48,6 @@ namespace Welririx.Core
 			get { return !IsSuccess; }
 		}
 
-		public string Message
-		{
-			get { return m_sMessage; }
-		}
-
 		/// <summary>
 		/// Joins two results: the first failure wins.
 		/// </summary>

@@ -57,7 +57,7 @@ namespace Welririx.Core.Business
 			m_User = user;
 		}
 
-		public DataProvider GetProvider()
+		internal DataProvider GetProvider()
 		{
 			return m_User.GetProvider();
 		}
@@ -76,17 +76,12 @@ namespace Welririx.Core.Business
 			set { m_nKey = Converter.CastToInt(value); }
 		}
 
-		public DataRow Row
-		{
-			get { return m_Row; }
-		}
-
 		internal string KeyColumn
 		{
 			get { return m_sKeyColumn; }
 		}
 
-		public string TableName
+		internal string TableName
 		{
 			get { return m_sTable; }
 		}

@@ -119,18 +119,21 @@ namespace Welririx.Core.Business
 		/// </summary>
 		public static void LoadBin()
 		{
-			if (!m_bLoaded)
+			lock (typeof(ServerApplication))
 			{
-				m_bLoaded = true;
-				foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+				if (!m_bLoaded)
 				{
-					try
+					foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
 					{
-						Assembly.LoadFrom(file);
+						try
+						{
+							Assembly.LoadFrom(file);
+						}
+						catch (BadImageFormatException)
+						{
+						}
 					}
-					catch (BadImageFormatException)
-					{
-					}
+					m_bLoaded = true;
 				}
 			}
 		}

@@ -32,7 +32,7 @@ namespace Welririx.Core.Data
 		/// <summary>
 		/// A table by name; a table the seed did not hold starts empty.
 		/// </summary>
-		public DataTable GetTable(string name)
+		private DataTable GetTable(string name)
 		{
 			DataTable table = m_Data.Tables[name];
 			if (table == null)
@@ -109,7 +109,7 @@ namespace Welririx.Core.Data
 		/// <summary>
 		/// Quotes text for a filter expression.
 		/// </summary>
-		public static string Escape(string text)
+		internal static string Escape(string text)
 		{
 			return text == null ? String.Empty : text.Replace("'", "''");
 		}

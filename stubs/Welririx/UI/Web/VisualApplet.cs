@@ -154,6 +154,10 @@ namespace Welririx.UI.Web
 			{
 				return m_Parent.Run(m_OnClosed, values);
 			}
+			if (values != null)
+			{
+				m_Host.Log.Add("closed with " + String.Join(", ", Array.ConvertAll(values, delegate(object value) { return Convert.ToString(value); })));
+			}
 			return Result.Success;
 		}
 
