@@ -18,10 +18,11 @@ namespace Welririx.Core.Data
 		{
 			string family = null;
 			string header = null;
+			string owner = null;
 			Result result = Deconstruct(operatives, ref family, ref header, out operativesOut);
-			if (result.IsSuccess && provider.Select("ProductFamily", "Name = '" + SchemaLoader.Escape(family) + "'", null).Length == 0)
+			if (result.IsSuccess)
 			{
-				result = new Result(44020, ResultSeverity.ERR_SEVERE, "Unknown product family " + family);
+				result = new SchemaLoader(provider).GetProductFamilyOwner(family, ref owner);
 			}
 			if (result.IsSuccess)
 			{

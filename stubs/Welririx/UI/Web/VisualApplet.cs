@@ -72,14 +72,7 @@ namespace Welririx.UI.Web
 				}
 				else if (exact != null && exact.GetParameters()[0].ParameterType != typeof(object))
 				{
-					try
-					{
-						result = (Result)exact.Invoke(this, new object[] { key });
-					}
-					catch (TargetInvocationException e)
-					{
-						System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-					}
+					result = Invoke(exact, new object[] { key });
 				}
 				else
 				{
@@ -116,9 +109,17 @@ namespace Welririx.UI.Web
 			{
 				return new Result(46001, ResultSeverity.ERR_SEVERE, GetType().Name + " has no method " + methodName);
 			}
+			return Run(delegate(object[] values) { return Invoke(method, values); }, args);
+		}
+
+		/// <summary>
+		/// Calls a method of the applet by reflection; its own exception comes through unwrapped.
+		/// </summary>
+		private Result Invoke(MethodInfo method, object[] args)
+		{
 			try
 			{
-				return Run(delegate(object[] values) { return (Result)method.Invoke(this, values); }, args);
+				return (Result)method.Invoke(this, args);
 			}
 			catch (TargetInvocationException e)
 			{
