@@ -64,6 +64,9 @@ namespace Welririx.Core.Filter
 			{
                 SaveStateValue(m_sNode, filterNode);
                 SaveStateValue(m_sUpdate, true);
+                SaveStateValue(m_sBusinessObject, filterNode.BusinessObject);
+                SaveStateValue(m_sOperation, filterNode.Operator);
+                SaveStateValue(m_sCondition, filterNode.CompareValue);
 
 				result = OpenWindow(PagePath + "/FilterConditionAdd.aspx");
 			}
@@ -229,6 +232,8 @@ namespace Welririx.Core.Filter
 			if (val.Length > 0)
 			{
                 Nodes node = new Nodes();
+                if ((bool)GetStateValue(m_sUpdate))
+                    node.Copy((Nodes)GetStateValue(m_sNode));
                 node.ColumnPath = val[0].ToString();
                 node.ObjectType = val[1].ToString();
                 node.SystemType = val[2].ToString();

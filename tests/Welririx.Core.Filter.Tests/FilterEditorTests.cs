@@ -46,5 +46,22 @@ namespace Welririx.Core.Filter.Tests
 			session.Do("FilterGroupTree", "Filter_1", "OnEditFilter");
 			Assert.Equal(edited, Session.Conditions(session.Node("FilterTree", "Operatives")));
 		}
+
+		[Fact]
+		public void EditingOnlyTheValueOfAnOperativeKeepsItsOperator()
+		{
+			Session session = new Session().Open("FilteringApplet");
+			session.AddOpenPermitTests();
+			session.Do("OnSaveClicked");
+			session.Do("FilterGroupTree", "Filter_1", "OnEditFilter");
+
+			session.Do("FilterTree", "And_TestingFilter_Priority", "OnEditOperative");
+			session.Set("ebComparisonValue", "3");
+			session.Do("OnSaveClicked");
+			session.Do("OnSaveClicked");
+
+			session.Do("FilterGroupTree", "Filter_1", "OnEditFilter");
+			Assert.Contains("TestingFilter.Priority >= 3 [TestingFilter.IsEnabled = T]", Session.Conditions(session.Node("FilterTree", "Operatives")));
+		}
 	}
 }

@@ -215,9 +215,24 @@ namespace Welririx.UI.Web.Controls
 			return Result.Success;
 		}
 
+		/// <summary>
+		/// The selected item's value; with items and none of them selected, the first one's, as a browser posts it.
+		/// </summary>
 		public object Value
 		{
-			get { return SelectedValue; }
+			get
+			{
+				string first = null;
+				foreach (DropDownItem item in m_Items)
+				{
+					if (item.Value == SelectedValue)
+					{
+						return SelectedValue;
+					}
+					first = first ?? item.Value;
+				}
+				return first ?? SelectedValue;
+			}
 			set { SelectedValue = value == null ? String.Empty : value.ToString(); }
 		}
 	}
