@@ -386,8 +386,8 @@ namespace Welririx.Core.Filter
                     PropertyInfo[] infos = type1.GetProperties();
                     foreach (PropertyInfo info in infos)
                     {
-                        if ("TableName|SystemLicense|SystemFlags|MonikerName|ModuleName|AssemblyName|ClassName|ComponentName|IsLoaded|IsDirty|AutoLoad|Children|PrimaryTableName|Row|IsCheckedOut|PrimaryKey|ProcessCollectionsRecursively|Undefined|Password|Item|Data".
-                            IndexOf(info.Name) == -1)
+                        if (Array.IndexOf("TableName|SystemLicense|SystemFlags|MonikerName|ModuleName|AssemblyName|ClassName|ComponentName|IsLoaded|IsDirty|AutoLoad|Children|PrimaryTableName|Row|IsCheckedOut|PrimaryKey|ProcessCollectionsRecursively|Undefined|Password|Item|Data".
+                            Split('|'), info.Name) == -1)
                         {
                             if (info.Name == binds[bindArrayIndex])
                             {

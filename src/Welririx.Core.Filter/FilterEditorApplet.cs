@@ -19,8 +19,8 @@ namespace Welririx.Core.Filter {
     private const string m_sFilterKey = "FilterKey";
 		private string m_sRootNodeTitle = ""; 
  		private const string m_sProductFamily = "ProductFamily";
-		private static ArrayList m_aProductFamilies = new ArrayList();
- 		private static ArrayList m_aMonikers = new ArrayList();
+		private ArrayList m_aProductFamilies = new ArrayList();
+ 		private ArrayList m_aMonikers = new ArrayList();
 		private Hashtable m_Conditions = new Hashtable();
  		private Hashtable m_BusinessObject = new Hashtable();
 
@@ -32,6 +32,8 @@ namespace Welririx.Core.Filter {
 
 		private const string m_sConditions_List =   "ConditionsHashTable";
 		private const string m_sBusinessObject_List =  "BusinessObjectHashTable";
+		private const string m_sProductFamilies_List =  "ProductFamiliesList";
+		private const string m_sMonikers_List =  "MonikersList";
 
    #endregion private data members
 
@@ -116,6 +118,8 @@ namespace Welririx.Core.Filter {
 
       m_Conditions    = (Hashtable) this.GetStateValue(m_sConditions_List);
       m_BusinessObject   = (Hashtable) this.GetStateValue(m_sBusinessObject_List);
+      m_aProductFamilies = (ArrayList) this.GetStateValue(m_sProductFamilies_List);
+      m_aMonikers        = (ArrayList) this.GetStateValue(m_sMonikers_List);
 			return result;
     }
 
@@ -123,12 +127,16 @@ namespace Welririx.Core.Filter {
       base.SaveStateSettings( final );
       this.SaveStateValue( m_sConditions_List,  m_Conditions  );
       this.SaveStateValue( m_sBusinessObject_List, m_BusinessObject );
+      this.SaveStateValue( m_sProductFamilies_List, m_aProductFamilies );
+      this.SaveStateValue( m_sMonikers_List, m_aMonikers );
     }
 
     protected override void CleanUpStateSettings() {
       base.CleanUpStateSettings();
       this.ClearStateValue( m_sConditions_List  );
       this.ClearStateValue( m_sBusinessObject_List );
+      this.ClearStateValue( m_sProductFamilies_List );
+      this.ClearStateValue( m_sMonikers_List );
       this.ClearStateValue( m_sFilterKey );
       this.ClearStateValue( m_sRootNodeTitle );
       this.ClearStateValue( m_sProductFamily );
@@ -516,9 +524,9 @@ namespace Welririx.Core.Filter {
               TreeNodeWeb conditionNode = null;
               sCommandID = m_sNestedAndID + sCommandID;
 
-              if (m_Conditions.Contains(sCommandID)) {
+              if (Nodes.ContainsID(m_Conditions.Values, sCommandID)) {
                 int index = m_Conditions.Count;
-                while(m_Conditions.Contains( sCommandID + "_" + index ))
+                while(Nodes.ContainsID(m_Conditions.Values, sCommandID + "_" + index ))
                   index ++;
 
                 sCommandID = sCommandID + "_" + index;
@@ -577,9 +585,9 @@ namespace Welririx.Core.Filter {
               TreeNodeWeb conditionNode = null;
               sCommandID = m_sNestedOrID + sCommandID;
 
-              if (m_Conditions.Contains(sCommandID)) {
+              if (Nodes.ContainsID(m_Conditions.Values, sCommandID)) {
                 int index = m_Conditions.Count;
-                while(m_Conditions.Contains( sCommandID + "_" + index ))
+                while(Nodes.ContainsID(m_Conditions.Values, sCommandID + "_" + index ))
                   index ++;
 
                 sCommandID = sCommandID + "_" + index;
@@ -669,11 +677,13 @@ namespace Welririx.Core.Filter {
                   if( child.Type == NodeType.NestedAnd ) {
                     curOp2.IconUrl = this.Page.ImagePath + "Metadata/20x20_And.gif";
                     MenuCommand addNewNestedAndCondition = new MenuCommand("Add a nested And condition", "OnAddNewNestedAndCondition");
-                    curoperative.ContextMenu.Add(addNewNestedAndCondition);
+                    if( child == node.Children[0] )
+                      curoperative.ContextMenu.Add(addNewNestedAndCondition);
                   } else {
                     curOp2.IconUrl = this.Page.ImagePath + "Metadata/20x20_Or.gif";
                     MenuCommand addNewNestedOrCondition = new MenuCommand("Add a nested or condition", "OnAddNewNestedOrCondition");
-                    curoperative.ContextMenu.Add(addNewNestedOrCondition);
+                    if( child == node.Children[0] )
+                      curoperative.ContextMenu.Add(addNewNestedOrCondition);
                   }
                   curoperative.Children.Add(curOp2);
                 }
@@ -813,7 +823,7 @@ namespace Welririx.Core.Filter {
           prodFamily.ID = definitionTableLink.ParentProductFamilyName;
           prodFamily.Type = NodeType.ProductFamily;
 
-          if (!m_Conditions.Contains(definitionTableLink.ParentProductFamilyName))
+          if (!m_BusinessObject.Contains(definitionTableLink.ParentProductFamilyName))
             m_BusinessObject.Add(prodFamily.ID, prodFamily);
         }
 				if (bos.Children.Count > 1) {
@@ -945,9 +955,9 @@ namespace Welririx.Core.Filter {
                   subOperative.Type = NodeType.NestedOr;
                 }
 
-                if (m_Conditions.Contains(sCommandID)) {
+                if (Nodes.ContainsID(m_Conditions.Values, sCommandID) || Nodes.ContainsID(conditionNode.Children, sCommandID)) {
                   int index = m_Conditions.Count;
-                  while(m_Conditions.Contains( sCommandID + "_" + index ))
+                  while(Nodes.ContainsID(m_Conditions.Values, sCommandID + "_" + index ) || Nodes.ContainsID(conditionNode.Children, sCommandID + "_" + index ))
                     index ++;
 
                   sCommandID = sCommandID + "_" + index;

@@ -96,6 +96,19 @@ namespace Welririx.Core.Filter.Tests
 		}
 
 		[Fact]
+		public void PropertiesNamedLikeAPartOfAnExcludedNameAreOfferedAndTyped()
+		{
+			Session session = new Session().Open("PropertiesTreeApplet", "Welririx.MetaData.Table");
+			TreeNodeWeb table = ((Tree)session.Find("BindInfo")).RootNode.Children[0];
+			Assert.NotNull(Session.ChildByText(table, "Name"));
+			Assert.Null(Session.ChildByText(table, "PrimaryKey"));
+
+			Nodes node = new Nodes("Welririx.MetaData.Table", "Table.Name", "Tables", "Where_Table_Name", null, "=", new ArrayList(), NodeType.Where, "Table.Name = Tables", null, null);
+			session = new Session().Open("FilterConditionEditorApplet", node);
+			Assert.Equal("Tables", ((EditBox)session.Find("ebComparisonValue")).Text);
+		}
+
+		[Fact]
 		public void ProductFamilyTreeShowsFamiliesAndTablesAndClosesWithATable()
 		{
 			Session session = new Session().Open("ProductFamilyTreeApplet");

@@ -1,5 +1,7 @@
 namespace Welririx.Core.Filter.Tests
 {
+	using Welririx.Core.Business;
+	using Welririx.UI.Web.Controls;
 	using Xunit;
 
 	/// <summary>
@@ -62,6 +64,64 @@ namespace Welririx.Core.Filter.Tests
 
 			session.Do("FilterGroupTree", "Filter_1", "OnEditFilter");
 			Assert.Contains("TestingFilter.Priority >= 3 [TestingFilter.IsEnabled = T]", Session.Conditions(session.Node("FilterTree", "Operatives")));
+		}
+
+		[Fact]
+		public void TwoNestedConditionsOnOneColumnKeepTheirOwnNodes()
+		{
+			Session session = new Session().Open("FilteringApplet");
+			session.AddOpenPermitTests();
+			session.AddCondition("And_TestingFilter_Priority", "OnAddNewNestedAndCondition", "IsEnabled", "=", "F");
+			TreeNodeWeb priority = session.Node("FilterTree", "And_TestingFilter_Priority");
+			Assert.NotEqual(priority.Children[0].NodeId, priority.Children[1].NodeId);
+			session.Do("OnSaveClicked");
+
+			session.Do("FilterGroupTree", "Filter_1", "OnEditFilter");
+			priority = session.Node("FilterTree", "And_TestingFilter_Priority");
+			Assert.Equal("TestingFilter.IsEnabled = F", priority.Children[1].DisplayText);
+			session.Do("FilterTree", priority.Children[1].NodeId, "OnDeleteOperative");
+
+			Assert.Contains("TestingFilter.Priority >= 2 [TestingFilter.IsEnabled = T]", Session.Conditions(session.Node("FilterTree", "Operatives")));
+		}
+
+		[Fact]
+		public void TwoUsersEditingAtOnceKeepTheirOwnBusinessObjects()
+		{
+			Session first = new Session().Open("FilteringApplet");
+			first.AddOpenPermitTests();
+			first.Do("OnSaveClicked");
+			first.Do("FilterGroupTree", "Filter_1", "OnEditFilter");
+
+			Session second = new Session().Open("FilteringApplet");
+			second.Do("FilterGroupTree", "Group_1", "OnAddNewFilter");
+			second.Set("ebFilterName", "Clerks");
+			second.Do("OnSelectBusinessObjClicked");
+			second.Do("trProductFamily", "Table_4", "OnSelectClicked");
+			second.AddCondition("rnFilter", "OnAddNewWhereCondition", "RoleName", "LIKE", "Clerk");
+			second.Do("OnSaveClicked");
+			second.Do("FilterGroupTree", "Filter_1", "OnEditFilter");
+
+			first.Do("OnSaveClicked");
+			Assert.Single(first.Rows("DefinitionTableLink", "ParentProductFamilyName = 'Welririx8.FilterTest' AND ColumnPathHeader = 'TestingFilter'"));
+		}
+
+		[Fact]
+		public void FilterOnTwoTablesOfOneFamilyOpensInTheEditor()
+		{
+			Session session = new Session().Open("FilteringApplet");
+			session.AddOpenPermitTests();
+			session.Do("OnSaveClicked");
+			IDefinitionTableLink owners = (IDefinitionTableLink)ServerApplication.NewComponent("Welririx.Core.Filter.DefinitionTableLink", null, session.Host.User);
+			owners.DefinitionKey = 1;
+			owners.TableKey = 3;
+			owners.ParentProductFamilyName = "Welririx8.FilterTest";
+			owners.ColumnPathHeader = "TestingOwner";
+			Session.Ok(owners.AddDefinitionTableLink());
+
+			session.Do("FilterGroupTree", "Filter_1", "OnEditFilter");
+
+			Assert.Equal("FilterEditor.aspx", session.View);
+			Assert.Equal(new[] { "Welririx8.FilterTest Welririx8.FilterTest", "Welririx8.FilterTest Welririx8.FilterTest" }, Session.Children(session.Node("FilterTree", "productFamilies")));
 		}
 	}
 }

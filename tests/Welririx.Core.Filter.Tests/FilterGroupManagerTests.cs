@@ -66,6 +66,23 @@ namespace Welririx.Core.Filter.Tests
 		}
 
 		[Fact]
+		public void DeleteGroupWhoseFilterCannotBeDeletedFailsAndKeepsTheGroupAndItsRoles()
+		{
+			Session session = new Session();
+			session.AddFilter("Open permits", true, 1);
+			System.Data.DataRow filterDef = session.Rows("FilterDefinition", null)[0];
+			filterDef.Table.Rows.Remove(filterDef);
+			session.Open("FilteringApplet");
+
+			session.Pick(Tree, "Group_1");
+			Assert.False(session.Host.Do("OnDeleteGroup").IsSuccess);
+
+			Assert.Equal(new[] { "Group_1 Permit Desk" }, Session.Children(session.Node(Tree, "rnFilterGroups")));
+			session.Do(Tree, "Group_1", "OnNodeSelected");
+			Assert.Equal(new[] { "2 Permit Clerk", "4 Permit Reviewer" }, session.Rows("grdRoles"));
+		}
+
+		[Fact]
 		public void DeleteFilterTakesItsLinks()
 		{
 			Session session = new Session();

@@ -23,6 +23,12 @@ namespace Welririx.Core.Filter.Tests
 			Assert.Equal(new object[] { node.BusinessObject, node.ColumnPath, node.CompareValue, node.ID, node.ObjectType, node.Operator, node.Type, node.Condition, node.Parent, node.SystemType },
 				new object[] { back.BusinessObject, back.ColumnPath, back.CompareValue, back.ID, back.ObjectType, back.Operator, back.Type, back.Condition, back.Parent, back.SystemType });
 			Assert.Equal(node.ProductFamilies.ToArray(), back.ProductFamilies.ToArray());
+
+			node.CompareValue = "8:30; 9:45";
+			node.Condition = "TestingFilter.TestName = 8:30; 9:45";
+			back = (Nodes)converter.ConvertFromString(converter.ConvertToString(node));
+			Assert.Equal(new object[] { node.CompareValue, node.ID, node.Type, node.Condition, node.Parent, node.SystemType },
+				new object[] { back.CompareValue, back.ID, back.Type, back.Condition, back.Parent, back.SystemType });
 		}
 
 		[Fact]

@@ -1,6 +1,3 @@
-// The applets keep some lists in static fields, as they did on the web server: one session at a time.
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Welririx.Core.Filter.Tests
 {
 	using System;

@@ -69,7 +69,7 @@ namespace Welririx.Core.Filter
 			{
 				result = AddAllChildApplets();
 
-				result = Page.AddCommand(new CmdAddRootTreeNode(strTreeID, ConstructFilterGroupRootNode(strRootNodeID, strRootNodeTitle)));
+				result += Page.AddCommand(new CmdAddRootTreeNode(strTreeID, ConstructFilterGroupRootNode(strRootNodeID, strRootNodeTitle)));
 				result += PopulateRootNode();
 			}
 
@@ -170,7 +170,7 @@ namespace Welririx.Core.Filter
 						if (filterDef != null)
 						{
 							filterDef.DefinitionKey    = link.DefinitionKey.DefinitionKey;
-							result = filterDef.LoadByKey();
+							result += filterDef.LoadByKey();
 							if (result.IsSuccess)
 							{
 								result = filterDef.DeleteFilterDefinition();
@@ -180,7 +180,10 @@ namespace Welririx.Core.Filter
 
 					foreach (IFilterGroupRole filterGroupRole in filterGroup.FilterGroupRoleLinks)
 					{
-						result = filterGroupRole.DeleteFilterGroupRole();
+						if (result.IsSuccess)
+						{
+							result = filterGroupRole.DeleteFilterGroupRole();
+						}
 					}
 
 					if(result.IsSuccess)
@@ -219,7 +222,7 @@ namespace Welririx.Core.Filter
 						result = filterDef.DeleteFilterDefinition();
 					}
 		
-					result = PopulateRootNode();
+					result += PopulateRootNode();
 				}
 			}
 
@@ -379,7 +382,7 @@ namespace Welririx.Core.Filter
 			Result result = Result.Success;
 
 			result = base.AddChildApplet(m_sBusinessObjectMoniker, null, null, null);
-			result = base.AddChildApplet(m_sRoleIDMoniker, null, null, null);
+			result += base.AddChildApplet(m_sRoleIDMoniker, null, null, null);
 
 			return result;
 		}
@@ -423,7 +426,7 @@ namespace Welririx.Core.Filter
 			IFilterGroupCollection filterGroupColl = (IFilterGroupCollection)ServerApplication.NewComponent("Welririx.Core.Filter.FilterGroupCollection", null, CurrentUser);
 			result += filterGroupColl.SetOrderBy("FilterGroupName", OrderByDirection.Ascending);
 			result += filterGroupColl.Load();
-			result = Page.AddCommand(new Welririx.UI.Web.Controls.CmdResetNode(strTreeID, strRootNodeID));
+			result += Page.AddCommand(new Welririx.UI.Web.Controls.CmdResetNode(strTreeID, strRootNodeID));
 			
 			if (result.IsSuccess)
 			{

@@ -138,7 +138,7 @@ namespace Welririx.Core.Filter
 			this.SystemType		= node.SystemType;
 			this.Type			= node.Type;
 			
-			if (node.Children.Count > 0 && node != this)
+			if (node != this)
 			{
 				this.Children.Clear();
 				foreach(Nodes childNode in node.Children)
@@ -146,6 +146,23 @@ namespace Welririx.Core.Filter
 					this.Children.Add(childNode);
 				}
 			}
+		}
+
+		/// <summary>
+		/// Whether one of the nodes, or one of their nested nodes, has an ID.
+		/// </summary>
+		/// <param name="nodes">The nodes to look through.</param>
+		/// <param name="id">The ID.</param>
+		public static bool ContainsID(IEnumerable nodes, string id)
+		{
+			foreach (Nodes node in nodes)
+			{
+				if (node.ID == id || ContainsID(node.Children, id))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 	}
 
@@ -220,17 +237,17 @@ namespace Welririx.Core.Filter
 			{
 				Nodes node = value as Nodes;
 
-				sResult = string.Format("{0};{1};{2};{3};{4};{5};{6};{7};{8};{9};{10}", node.BusinessObject, 
-					node.ColumnPath, 
-					node.CompareValue, 
-					node.ID, 
-					node.ObjectType, 
-					node.Operator, 
+				sResult = string.Format("{0};{1};{2};{3};{4};{5};{6};{7};{8};{9};{10}", Escape(node.BusinessObject), 
+					Escape(node.ColumnPath), 
+					Escape(node.CompareValue), 
+					Escape(node.ID), 
+					Escape(node.ObjectType), 
+					Escape(node.Operator), 
 					GetProductFamilies(node.ProductFamilies), 
 					node.Type, 
-					node.Condition, 
-					node.Parent, 
-					node.SystemType);
+					Escape(node.Condition), 
+					Escape(node.Parent), 
+					Escape(node.SystemType));
 
 				return sResult;
 			}
@@ -256,7 +273,7 @@ namespace Welririx.Core.Filter
 				string stringValue = value as string;
 				Nodes node;
 				string[] nodes = stringValue.Split(new Char[] {';'});
-				string[] families = nodes[6].Split(new char[] {':'});
+				string[] families = nodes[6].Split(new char[] {':'}, StringSplitOptions.RemoveEmptyEntries);
 
 				ArrayList aProductFamilies = null;
 
@@ -264,17 +281,17 @@ namespace Welririx.Core.Filter
 				{
 					if (aProductFamilies != null)
 					{
-						aProductFamilies.Add(family);
+						aProductFamilies.Add(Unescape(family));
 					}
 					else
 					{
 						aProductFamilies = new ArrayList();
-						aProductFamilies.Add(family);
+						aProductFamilies.Add(Unescape(family));
 					}
 				}
 
 				NodeType nType = GetNodeType(nodes[7]);
-				node = new Nodes(nodes[0], nodes[1], nodes[2], nodes[3], nodes[4], nodes[5], aProductFamilies, nType, nodes[8], nodes[9], nodes[10]);
+				node = new Nodes(Unescape(nodes[0]), Unescape(nodes[1]), Unescape(nodes[2]), Unescape(nodes[3]), Unescape(nodes[4]), Unescape(nodes[5]), aProductFamilies, nType, Unescape(nodes[8]), Unescape(nodes[9]), Unescape(nodes[10]));
 
 				return node;
 			}
@@ -294,15 +311,35 @@ namespace Welririx.Core.Filter
 			{
 				if (result != null)
 				{
-					result = result + ":" +  family;
+					result = result + ":" +  Escape(family);
 				}
 				else
 				{
-					result = family;
+					result = Escape(family);
 				}
 			}
 
 			return result;
+		}
+
+		/// <summary>
+		/// Escapes the separators of the string form in a field: % as %25, ; as %3B and : as %3A.
+		/// </summary>
+		/// <param name="field">A field of a node.</param>
+		/// <returns>The field without separators.</returns>
+		private static string Escape(string field)
+		{
+			return field == null ? null : field.Replace("%", "%25").Replace(";", "%3B").Replace(":", "%3A");
+		}
+
+		/// <summary>
+		/// Reads back a field that Escape wrote.
+		/// </summary>
+		/// <param name="field">An escaped field.</param>
+		/// <returns>The field as it was.</returns>
+		private static string Unescape(string field)
+		{
+			return field.Replace("%3A", ":").Replace("%3B", ";").Replace("%25", "%");
 		}
 
 		private NodeType GetNodeType(string type)

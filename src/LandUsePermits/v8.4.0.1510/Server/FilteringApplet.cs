@@ -126,7 +126,7 @@ namespace Welririx.Core.Filter
             result = result + productFamilyColl.Load();
 
 
-            result = this.Page.AddCommand( new CmdResetNode( ProductFamilyTreeID, ProductFamiliesRootNodeID_Welririx ) );
+            result = result + this.Page.AddCommand( new CmdResetNode( ProductFamilyTreeID, ProductFamiliesRootNodeID_Welririx ) );
             if ( result.IsSuccess )
             {
                 result = this.Page.AddCommand( new CmdResetNode( ProductFamilyTreeID, ProductFamiliesRootNodeID_Agency ) );

@@ -628,10 +628,10 @@ namespace Welririx.Core.Filter
 				IDictionaryEnumerator iter											= m_Conditions.GetEnumerator();
 
 				strNodeID															= m_sNestedAndID + strNodeID;
-				if (m_Conditions.Contains(strNodeID))
+				if (Nodes.ContainsID(m_Conditions.Values, strNodeID))
 				{
 					int i															= m_Conditions.Count;
-					while (m_Conditions.Contains(strNodeID + "_" + i))
+					while (Nodes.ContainsID(m_Conditions.Values, strNodeID + "_" + i))
 					{
 						i++;
 					}
@@ -703,10 +703,10 @@ namespace Welririx.Core.Filter
 				IDictionaryEnumerator iter											= m_Conditions.GetEnumerator();
 
 				strNodeID															= m_sNestedOrID + strNodeID;
-				if (m_Conditions.Contains(strNodeID))
+				if (Nodes.ContainsID(m_Conditions.Values, strNodeID))
 				{
 					int i															= m_Conditions.Count;
-					while (m_Conditions.Contains(strNodeID + "_" + i))
+					while (Nodes.ContainsID(m_Conditions.Values, strNodeID + "_" + i))
 					{
 						i++;
 					}
@@ -991,13 +991,19 @@ namespace Welririx.Core.Filter
 							{
 								oChildNodeToAdd.IconUrl = Page.ImagePath + "Metadata/20x20_And.gif";
 								MenuCommand oAddWhere								= new MenuCommand("Add a nested And condition", "OnAddNewNestedAndCondition");
-								oLoadingNode.ContextMenu.Add(oAddWhere);
+								if (oChildNode == oNode.Children[0])
+								{
+									oLoadingNode.ContextMenu.Add(oAddWhere);
+								}
 							}
 							else
 							{
 								oChildNodeToAdd.IconUrl = Page.ImagePath + "Metadata/20x20_Or.gif";
 								MenuCommand oAddWhere								= new MenuCommand("Add a nested or condition", "OnAddNewNestedOrCondition");
-								oLoadingNode.ContextMenu.Add(oAddWhere);
+								if (oChildNode == oNode.Children[0])
+								{
+									oLoadingNode.ContextMenu.Add(oAddWhere);
+								}
 							}
 							oLoadingNode.Children.Add(oChildNodeToAdd);
 						}				

@@ -270,7 +270,7 @@ namespace Welririx.Core.Filter
 
 			foreach(System.Reflection.PropertyInfo pi in pis)
 			{
-				if("TableName|SystemLicense|SystemFlags|MonikerName|ModuleName|AssemblyName|ClassName|ComponentName|IsLoaded|IsDirty|AutoLoad|Children|PrimaryTableName|Row|IsCheckedOut|PrimaryKey|ProcessCollectionsRecursively|Undefined|Password|Item|Data".IndexOf(pi.Name) == -1 && !items.Contains(pi.Name))
+				if(Array.IndexOf("TableName|SystemLicense|SystemFlags|MonikerName|ModuleName|AssemblyName|ClassName|ComponentName|IsLoaded|IsDirty|AutoLoad|Children|PrimaryTableName|Row|IsCheckedOut|PrimaryKey|ProcessCollectionsRecursively|Undefined|Password|Item|Data".Split('|'), pi.Name) == -1 && !items.Contains(pi.Name))
 				{
 					items.Add(pi.Name, pi);
 
@@ -295,7 +295,7 @@ namespace Welririx.Core.Filter
                     
 					if(
 						mi.GetParameters().Length == 0 && 
-						"|Add|BeginTransaction|CheckAllRequired|CheckBeforeAdd|CheckBeforeUpdate|CheckChildrenInDatabase|CheckIn|CheckInDatabase|CheckOut|CheckRequiredIDs|Clear|ClearComponentData|CommitTransaction|Delete||GetIDValues|GetKeyParameters|GetProvider|InitComponent|Inquire|Load|LoadByID|LoadByKey|RollBackTransaction|UndoCheckOut|Update|UpdateTransaction|AddTransaction|DeleteTransaction|Logout|NewChild|GetEnumerator|GetType".IndexOf(mi.Name) == -1 &&
+						Array.IndexOf("|Add|BeginTransaction|CheckAllRequired|CheckBeforeAdd|CheckBeforeUpdate|CheckChildrenInDatabase|CheckIn|CheckInDatabase|CheckOut|CheckRequiredIDs|Clear|ClearComponentData|CommitTransaction|Delete||GetIDValues|GetKeyParameters|GetProvider|InitComponent|Inquire|Load|LoadByID|LoadByKey|RollBackTransaction|UndoCheckOut|Update|UpdateTransaction|AddTransaction|DeleteTransaction|Logout|NewChild|GetEnumerator|GetType".Split('|'), mi.Name) == -1 &&
 						!mi.Name.StartsWith("get_") && !mi.Name.StartsWith("set_") &&
 						!items.Contains(mi.Name) &&
 						mi.ReturnType != typeof(Result) && mi.ReturnType != typeof(void))
