@@ -390,7 +390,7 @@ namespace Welririx.Core.Filter
 				int													iTableKey;
 				ITable												oTable			= (ITable)NewComponent("Welririx.MetaData.Table", CurrentUser);
 				IDefinitionTableLink								oDefTableLink		= (IDefinitionTableLink)(CompList.GetByID(m_sDefinitionTableLink));
-				IFilterDefinition									oFilterDefn		= (IFilterDefinition)(CompList.GetByID(m_sFilterDefinition));;
+				IFilterDefinition									oFilterDefn		= (IFilterDefinition)(CompList.GetByID(m_sFilterDefinition));
 
 				if (oDefTableLink != null && oTable != null && oFilterDefn != null)
 				{

@@ -218,7 +218,7 @@ namespace Welririx.Core.Filter
 		{
 			Result result = Result.Success;
 
-			string val = ((object)this.GetStateValue(m_sBusinessObject)).ToString();
+			string val = this.GetStateValue(m_sBusinessObject).ToString();
 
 			result = CallChildApplet("Welririx.Core.Filter.PropertiesTreeApplet", new EventDelegate(OnPropertyClosed), val);
 
@@ -306,7 +306,7 @@ namespace Welririx.Core.Filter
 		{
 			Result result = Result.Success;
 
-			if (((object)this.GetControlValue("ebComparisonValue")).ToString().Trim() != "")
+			if (this.GetControlValue("ebComparisonValue").ToString().Trim() != "")
 			{
 				result = SetControlAttribute("ddUserProp", "Enabled", "Enabled", false);
 			}
@@ -322,7 +322,7 @@ namespace Welririx.Core.Filter
 		{
 			Result result = Result.Success;
 
-			if (((object)this.GetControlValue("ddUserProp")).ToString() != "")
+			if (this.GetControlValue("ddUserProp").ToString() != "")
 			{
 				result = SetControlValue("ebComparisonValue", "");
 				result = SetControlAttribute("ebComparisonValue", "Enabled", "Enabled", false);

@@ -859,13 +859,12 @@ namespace Welririx.Core.Filter {
             if( oPs.Count > 1 )
               bCheckBoxes = true;
 
-            object opObject = (object)op;
-            System.Type opType = opObject.GetType();
+            System.Type opType = op.GetType();
             string currentType = opType.Name;
 
             if( currentType == "IDOperativeByCommonID" ) {
               
-              IDOperativeByCommonID currentOpCommonId = (IDOperativeByCommonID)opObject;
+              IDOperativeByCommonID currentOpCommonId = (IDOperativeByCommonID)op;
               conditionNode.ColumnPath = currentOpCommonId.QualifiedCommonID;
               conditionNode.Operator = currentOpCommonId.ComparisonAsString;
               conditionNode.CompareValue = currentOpCommonId.Value.ToString();
@@ -906,7 +905,7 @@ namespace Welririx.Core.Filter {
               operatives.Children.Add( node );
 
             } else if( currentType == "IDOpNestCollection" ) {
-              IDOpNestCollection currentOpNested = (IDOpNestCollection)opObject;
+              IDOpNestCollection currentOpNested = (IDOpNestCollection)op;
               string sExt = currentOpNested.ExternalConcatinationValue;
               string sInt = currentOpNested.InternalConcatinationValue;
 

@@ -91,7 +91,7 @@ namespace Welririx.Core.Filter
 				CompList.Clear();
 			}
 
-			if (result.IsSuccess && ((IDefinitionTableLinkCollection)CompList.GetByID(m_sDefinitionTableLinkColl)) == null)
+			if (result.IsSuccess && CompList.GetByID(m_sDefinitionTableLinkColl) == null)
 			{
 				IDefinitionTableLinkCollection tableLinks = (IDefinitionTableLinkCollection)NewComponent("Welririx.Core.Filter.DefinitionTableLinkCollection", CurrentUser);
 				CompList.Add((IComponent)tableLinks, m_sDefinitionTableLinkColl);

@@ -140,7 +140,7 @@ namespace Welririx.Core.Filter
 				string sNodeType = GetNodeType(tss.SelectedNodeIds[0], false);
 				string sParentName = GetParentName(tss.SelectedNodeIds[0]);
 				Type t;
-				result = GetObjectType( sNodeType.ToString(), out t );
+				result = GetObjectType( sNodeType, out t );
 				string sID = tss.SelectedNodeIds[0].Substring(0, 1);
 				if(sNodeType != "Object")
 				{
