@@ -915,9 +915,6 @@ namespace Welririx.Core.Filter
 			foreach(Nodes oChildNode in node.Children)
 			{				
 				string strProductFamily											= GetProductFamily();
-				string strCompareValue											= GetComparisonValue(oChildNode.Condition);
-				string strCompareOperator										= GetComparisonOperator(oChildNode.Condition);
-				string strColumnPath											= GetColumnPath(oChildNode.Condition, strProductFamily);
 
 				BuildNestedOperative(oChildNode, strProductFamily, oChildNode.ColumnPath, 
 					oChildNode.Operator, oChildNode.CompareValue, oNested);

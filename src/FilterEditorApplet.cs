@@ -1001,10 +1001,6 @@ namespace Welririx.Core.Filter {
 
         string sProdFamily = GetProductFamily( nod.ProductFamilies );
 
-        string sCompareValue = GetComparisonValue(nod.Condition);
-        string sOperator = GetComparisonOperator( nod.Condition );
-        string sColumn = GetColumnPath( nod.Condition, sProdFamily );
-
         BuildNestedOperative( nod, sProdFamily, nod.ColumnPath, nod.Operator, nod.CompareValue, oNested );
       }
     }

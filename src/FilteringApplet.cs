@@ -274,11 +274,6 @@ namespace Welririx.Core.Filter
 		{
 			Result result = Result.Success;
 			
-			if (val.Length > 0)
-			{
-				int nSaveOperation = (int) val[0];
-			}
-
 			result = PopulateRootNode();
 
 			return result;
@@ -295,8 +290,6 @@ namespace Welririx.Core.Filter
 			TreeSelectionState selection					= GetControlValue(strTreeID) as TreeSelectionState;
 			string             actionID						= selection.ActionNodeId;
 			string             nodeID						= actionID.Substring(actionID.IndexOf("_") + 1);
-
-			IDefinitionTableLinkCollection definitionTableLinks = (IDefinitionTableLinkCollection)CompList.GetByID(m_sDefinitionTableLinkColl);
 
 			if (actionID.StartsWith(strGroupPrefix))
 			{

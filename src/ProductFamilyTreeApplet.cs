@@ -108,8 +108,6 @@ namespace Welririx.Core.Filter
         public Result OnNodeSelected()
         {
             Result result = Result.Success;
-            TreeSelectionState state = this.GetControlValue( ProductFamilyTreeID ) as TreeSelectionState;
-            String sNodeID = state.ActionNodeId;
             return result;
         }
         

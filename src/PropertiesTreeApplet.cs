@@ -189,8 +189,7 @@ namespace Welririx.Core.Filter
 			Result result = Result.Success;
 			Welririx.Core.Business.Moniker m = null;
 
-			string s = moniker;
-			result = ServerApplication.GetMoniker(s, false, ref m);
+			result = ServerApplication.GetMoniker(moniker, false, ref m);
 			if (result.IsSuccess)
 			{
 				result = ServerApplication.LoadMonikerAssembly(m);
