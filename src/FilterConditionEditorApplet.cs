@@ -382,8 +382,8 @@ namespace Welririx.Core.Filter
                 result = ServerApplication.LoadMonikerAssembly(m);
                 if (result.IsSuccess)
                 {
-                    System.Type type1 = m.Assembly.GetType(m.Namespace + "." + m.ClassName);
-                    PropertyInfo[] infos = type1.GetProperties();
+                    System.Type componentType = m.Assembly.GetType(m.Namespace + "." + m.ClassName);
+                    PropertyInfo[] infos = componentType.GetProperties();
                     foreach (PropertyInfo info in infos)
                     {
                         if (Array.IndexOf("TableName|SystemLicense|SystemFlags|MonikerName|ModuleName|AssemblyName|ClassName|ComponentName|IsLoaded|IsDirty|AutoLoad|Children|PrimaryTableName|Row|IsCheckedOut|PrimaryKey|ProcessCollectionsRecursively|Undefined|Password|Item|Data".
@@ -564,8 +564,8 @@ namespace Welririx.Core.Filter
                 result = ServerApplication.LoadMonikerAssembly(m);
                 if (result.IsSuccess)
                 {
-                    System.Type type1 = m.Assembly.GetType(m.Namespace + "." + m.ClassName);
-                    PropertyInfo[] infos = type1.GetProperties();
+                    System.Type componentType = m.Assembly.GetType(m.Namespace + "." + m.ClassName);
+                    PropertyInfo[] infos = componentType.GetProperties();
                     foreach (PropertyInfo info in infos)
                     {
                         if (info.PropertyType.FullName == objectType)

@@ -208,8 +208,8 @@ namespace Welririx.Core.Filter {
 
             Nodes currentNode = (Nodes)enumerator.Value;
 
-            object[] oProdFamily = new object[]{currentNode};
-            result = base.CallChildApplet("Welririx.Core.Filter.FilterConditionEditorApplet", new EventDelegate(OnEditOperativeClosed), oProdFamily);
+            object[] val = new object[]{currentNode};
+            result = base.CallChildApplet("Welririx.Core.Filter.FilterConditionEditorApplet", new EventDelegate(OnEditOperativeClosed), val);
             break;
 
           } else if (((Nodes)enumerator.Value).Children.Count > 0) {
@@ -367,11 +367,11 @@ namespace Welririx.Core.Filter {
               filterDef.SerializedOperatives = sSerializedText;
               result = filterDef.UpdateFilterDefinition();
               if( result.IsSuccess ) {
-                string sWorkingFamily = null;
+                string sFamilyOwner = null;
                 SchemaLoader loader = new SchemaLoader( CurrentUser.GetProvider() );
-                loader.GetProductFamilyOwner( sPFHeader, ref sWorkingFamily );
-                if( sWorkingFamily != null )
-                  filterDef.DefinitionTableLinks[0].ParentProductFamilyName = sWorkingFamily + "." + sPFHeader;
+                loader.GetProductFamilyOwner( sPFHeader, ref sFamilyOwner );
+                if( sFamilyOwner != null )
+                  filterDef.DefinitionTableLinks[0].ParentProductFamilyName = sFamilyOwner + "." + sPFHeader;
                 
                 filterDef.DefinitionTableLinks[0].ColumnPathHeader = sTableToken;
                 result = filterDef.DefinitionTableLinks[0].UpdateDefinitionTableLink();
@@ -673,19 +673,19 @@ namespace Welririx.Core.Filter {
               if (node.Children.Count > 0) {
                 foreach (Nodes child in node.Children) {
 
-                  TreeNodeWeb curOp2 = ConstructLeafNode(child.ID, child.ColumnPath + " " + child.Operator + " " + child.CompareValue, true, true, bCheckBoxes, false, NodeType.Operative);
+                  TreeNodeWeb childOperative = ConstructLeafNode(child.ID, child.ColumnPath + " " + child.Operator + " " + child.CompareValue, true, true, bCheckBoxes, false, NodeType.Operative);
                   if( child.Type == NodeType.NestedAnd ) {
-                    curOp2.IconUrl = this.Page.ImagePath + "Metadata/20x20_And.gif";
+                    childOperative.IconUrl = this.Page.ImagePath + "Metadata/20x20_And.gif";
                     MenuCommand addNewNestedAndCondition = new MenuCommand("Add a nested And condition", "OnAddNewNestedAndCondition");
                     if( child == node.Children[0] )
                       curoperative.ContextMenu.Add(addNewNestedAndCondition);
                   } else {
-                    curOp2.IconUrl = this.Page.ImagePath + "Metadata/20x20_Or.gif";
+                    childOperative.IconUrl = this.Page.ImagePath + "Metadata/20x20_Or.gif";
                     MenuCommand addNewNestedOrCondition = new MenuCommand("Add a nested or condition", "OnAddNewNestedOrCondition");
                     if( child == node.Children[0] )
                       curoperative.ContextMenu.Add(addNewNestedOrCondition);
                   }
-                  curoperative.Children.Add(curOp2);
+                  curoperative.Children.Add(childOperative);
                 }
               } else if(node.Type != NodeType.Where ) {
                 MenuCommand addNewNestedAndCondition1 = new MenuCommand("Add new Nested And condition", "OnAddNewNestedAndCondition");

@@ -482,21 +482,21 @@ namespace Welririx.Core.Filter
 		/// <returns>TreeNodeWeb instance representing the filter group.</returns>
 		protected TreeNodeWeb ConstructFilterGroupNode(string filterGroupID, string filterGroupName)
 		{
-			TreeNodeWeb rootNode = new TreeNodeWeb(filterGroupID, filterGroupName);
-			rootNode.IconUrl  = Page.ImagePath + "MetaData/20x20_FilterGroup.gif";
+			TreeNodeWeb groupNode = new TreeNodeWeb(filterGroupID, filterGroupName);
+			groupNode.IconUrl  = Page.ImagePath + "MetaData/20x20_FilterGroup.gif";
 
 			MenuCommand mcAdd = null;
 
 			mcAdd     = new MenuCommand("Add New Filter", "OnAddNewFilter");
-			rootNode.ContextMenu.Add(mcAdd);
+			groupNode.ContextMenu.Add(mcAdd);
 		
 			mcAdd     = new MenuCommand("Delete Group", "OnDeleteGroup");
 			mcAdd.ClientRule = "confirm('Are you sure that you want to delete \"" + EscapeScriptText(filterGroupName) + "\"?')";
-			rootNode.ContextMenu.Add(mcAdd);
+			groupNode.ContextMenu.Add(mcAdd);
 
-			rootNode.IsInitiallyExpanded = true;
+			groupNode.IsInitiallyExpanded = true;
 
-			return rootNode;
+			return groupNode;
 		}
 
 		/// <summary>

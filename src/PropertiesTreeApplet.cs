@@ -226,29 +226,29 @@ namespace Welririx.Core.Filter
 		/// <summary>
 		/// Populates the available properties of a type and its interfaces
 		/// </summary>
-		/// <param name="baseNode">Type whose members are listed</param>
+		/// <param name="baseType">Type whose members are listed</param>
 		/// <param name="parentNode">Node ID of node double clicked from the tree</param>
 		/// <param name="tss">Tree object</param>
 		/// <returns>Result based on success of method</returns>
-		private Result PopulateTypes(Type baseNode, string parentNode, out Welririx.UI.Web.Controls.TreeSelectionState tss)
+		private Result PopulateTypes(Type baseType, string parentNode, out Welririx.UI.Web.Controls.TreeSelectionState tss)
 		{
 			Hashtable items = new Hashtable();
 			tss = new Welririx.UI.Web.Controls.TreeSelectionState();
 			tss.ActionNodeId = parentNode;
 			string parentName;
-			if ( baseNode.IsInterface )
+			if ( baseType.IsInterface )
 			{
-				int lastDot = baseNode.FullName.LastIndexOf(".");
-				parentName = baseNode.FullName.Remove( lastDot + 1, 1 );
+				int lastDot = baseType.FullName.LastIndexOf(".");
+				parentName = baseType.FullName.Remove( lastDot + 1, 1 );
 			}
 			else
 			{
-				parentName = baseNode.FullName;
+				parentName = baseType.FullName;
 			}
-			Result result = PopulateType( baseNode, tss, items, parentName );
+			Result result = PopulateType( baseType, tss, items, parentName );
 			if( result.IsSuccess )
 			{
-				Type [] iFaces = baseNode.GetInterfaces();
+				Type [] iFaces = baseType.GetInterfaces();
 				foreach( Type iFace in iFaces )
 				{
 					result = PopulateType( iFace, tss, items, parentName );
@@ -256,16 +256,16 @@ namespace Welririx.Core.Filter
 					{
 						break;
 					}
-				} // end foreach interface on baseNode type
+				} // end foreach interface on baseType
 			}
 			return result;
 		}
-		private Result PopulateType( Type baseNode, 
+		private Result PopulateType( Type baseType, 
 			Welririx.UI.Web.Controls.TreeSelectionState tss, 
 			Hashtable items, string parentName )
 		{
 			Result result = Result.Success;
-			PropertyInfo[] pis = baseNode.GetProperties();
+			PropertyInfo[] pis = baseType.GetProperties();
 
 			foreach(System.Reflection.PropertyInfo pi in pis)
 			{
@@ -288,7 +288,7 @@ namespace Welririx.Core.Filter
 			if(result.IsSuccess)
 			{
 
-				MethodInfo[] mis = baseNode.GetMethods();
+				MethodInfo[] mis = baseType.GetMethods();
 				foreach(System.Reflection.MethodInfo mi in mis)
 				{
                     
