@@ -9,7 +9,7 @@ namespace Welririx.Core.Filter.Tests
 	using Xunit;
 
 	/// <summary>
-	/// Jobs 7, 9, 10 and 11: adding a filter, with the condition editor, the property tree and the product family tree.
+	/// Adding a filter, with the condition editor, the property tree and the product family tree.
 	/// </summary>
 	public class FilterAddTests
 	{

@@ -5,7 +5,7 @@ namespace Welririx.Core.Filter.Tests
 	using Xunit;
 
 	/// <summary>
-	/// Job 8: editing a filter.
+	/// Editing a filter.
 	/// </summary>
 	public class FilterEditorTests
 	{

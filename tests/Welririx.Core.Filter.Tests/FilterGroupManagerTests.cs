@@ -3,7 +3,7 @@ namespace Welririx.Core.Filter.Tests
 	using Xunit;
 
 	/// <summary>
-	/// Jobs 1 to 6: the filter group manager.
+	/// The filter group manager.
 	/// </summary>
 	public class FilterGroupManagerTests
 	{

@@ -4,7 +4,7 @@ namespace Welririx.Core.Filter.Tests
 	using Xunit;
 
 	/// <summary>
-	/// Jobs 12 and 13: the look-ups of filter tests and access roles.
+	/// The look-ups of filter tests and access roles.
 	/// </summary>
 	public class LookupTests
 	{

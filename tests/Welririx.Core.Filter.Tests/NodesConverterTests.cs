@@ -5,7 +5,7 @@ namespace Welririx.Core.Filter.Tests
 	using Xunit;
 
 	/// <summary>
-	/// Job 14: a filter node to its string form and back.
+	/// A filter node to its string form and back.
 	/// </summary>
 	public class NodesConverterTests
 	{
