@@ -835,32 +835,6 @@ namespace Welririx.Core.Filter
 		}
 		
 
-		private string GetColumnPath(string nodeText, string productFamily)
-		{
-			string strColumnPath													= nodeText.Substring(0, nodeText.IndexOf(" "));
-			strColumnPath															= strColumnPath.Replace(productFamily + ".", "");
-			
-			return strColumnPath;
-		}
-		
-
-		private string GetComparisonOperator(string nodeText)
-		{
-			string strCompOp														= nodeText.Substring(nodeText.IndexOf(" ") + 1);
-			strCompOp																= strCompOp.Substring(0, strCompOp.IndexOf(" "));
-			
-			return strCompOp;
-		}
-		
-
-		private string GetComparisonValue(string nodeText)
-		{			
-			string strCompValue														= nodeText.Substring(nodeText.LastIndexOf(" = ") + 3);
-
-			return strCompValue;
-		}
-
-
 		private Welririx.Core.Data.ComparisonOperator ConvertComparisonOperator(string strOperator)
 		{
 			Welririx.Core.Data.ComparisonOperator compareOperator						= Welririx.Core.Data.ComparisonOperator.None;
